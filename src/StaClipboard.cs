@@ -31,9 +31,8 @@ namespace welbeRex
             // STA thread is used whatever the caller's apartment is.
             Thread thread = new Thread(ThreadFunc) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA); 
-            // The call does not wait, so the text may not be on the clipboard yet when SetText
-            // returns.
             thread.Start();
+            m_Complete.WaitOne();
         }
 
         private object Data;

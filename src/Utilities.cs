@@ -90,9 +90,7 @@ namespace welbeRex
                         return false;
                 }
             }
-            // An empty or null product version, or one no longer than the expected version, gives
-            // false.
-            return false;
+            return productVersion != null;
         }
 
         // Get the specified value from the registry
