@@ -9,7 +9,6 @@ namespace welbeRex
         static void Main()
         {
             Application.EnableVisualStyles();
-            Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new UsageDialog());
         }
     }
