@@ -54,6 +54,7 @@ namespace welbeRex
             messageHandler.Start();
             // Wait for it to be up and running, & looking for a window after this.
             messageHandler.WaitForInputIdle();
+            messageHandler.Dispose();
 
             // Get the handle as soon as it is registered, so we have the option to
             // kill it.

@@ -33,9 +33,11 @@ namespace welbeRex
             thread.SetApartmentState(ApartmentState.STA); 
             thread.Start();
             m_Complete.WaitOne();
+            if (m_Error != null) throw m_Error;
         }
 
         private object Data;
+        private Exception m_Error;
         private readonly ManualResetEvent m_Complete = new ManualResetEvent(false);
 
         // Assign assigned data onto the clipboard
@@ -56,11 +58,11 @@ namespace welbeRex
                         Clipboard.SetDataObject(Data, true);
                         break;
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
                         // The first five attempts may fail with one second between them; the fifth
-                        // failure is rethrown on the background thread.
-                        if (count > 3) throw;
+                        // failure is handed back to Copy, which throws it to the caller.
+                        if (count > 3) { m_Error = ex; break; }
                         // Somebody else (or something else) is using the clipboard.
                         System.Threading.Thread.Sleep(1000);
                     }

@@ -34,10 +34,13 @@ namespace welbeRex
                 if (regKey != null)
                 {
                     object value = regKey.GetValue(@"Version");
-                    // Only the major.minor part of the executable's version must prefix the
-                    // registry Version value.
-                    if (value != null && value.ToString().StartsWith(ExpressVer()))
-                        return true;
+                    string version = ExpressVer();
+                    // The major.minor part of the executable's version must prefix the
+                    // registry Version value and be one of the supported versions.
+                    if (value != null && value.ToString().StartsWith(version))
+                        foreach (string expected in ExpressVersions.Split(','))
+                            if (VersionsMatch(version.Split('.'), expected.Trim().Split('.')))
+                                return true;
                 }
             }
             return false;
@@ -50,9 +53,9 @@ namespace welbeRex
         /// <returns>3.#</returns>
         internal static string ExpressVer()
         {
-            // An empty or dotless version gives a one-element array, so version[1] throws
-            // IndexOutOfRangeException.
+            // An empty or dotless version gives an empty string, which matches no supported version.
             String[] version = ExpressVersion().Split(new[] { '.' });
+            if (version.Length < 2) return string.Empty;
             return String.Format("{0}.{1}", version[0], version[1]);
         }
 
@@ -63,7 +66,7 @@ namespace welbeRex
             {
                 string path = RegistryValue(@"SOFTWARE\Kofax\Kofax Express", @"ApplicationPath");
                 FileVersionInfo version = FileVersionInfo.GetVersionInfo(Path.Combine(path,@"KofaxExpress.exe"));
-                return version.ProductVersion;
+                return version.ProductVersion ?? string.Empty; // no product version
             }
             catch (Exception)
             {

@@ -17,6 +17,8 @@ namespace welbeRex.Tests
             paste.Start();
             paste.Join();
             Assert.Equal(text, pasted);
+            // The fifth failed attempt reaches the caller instead of ending the process.
+            Assert.Throws<ArgumentNullException>(() => StaClipboard.SetText(null));
         }
     }
 }

@@ -13,8 +13,7 @@ namespace welbeRex.Tests
             Assert.False(Utilities.IsExpectedKofaxExpressVersion());
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(folder);
-            // The test assembly's product version is 3.2.0.
-            File.Copy(typeof(UtilitiesTests).Assembly.Location, Path.Combine(folder, "KofaxExpress.exe"));
+            string express = Path.Combine(folder, "KofaxExpress.exe");
             bool kofaxCreated = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Kofax") == null;
             try
             {
@@ -22,8 +21,17 @@ namespace welbeRex.Tests
                 {
                     key.SetValue("ApplicationPath", folder);
                     key.SetValue("Version", "3.2.1234");
+                    Assert.False(Utilities.IsExpectedKofaxExpressVersion());
+                    File.WriteAllText(express, "no version");
+                    Assert.False(Utilities.IsExpectedKofaxExpressVersion());
+                    // The test assembly's product version is 3.2.0.
+                    File.Copy(typeof(UtilitiesTests).Assembly.Location, express, true);
                     Assert.True(Utilities.IsExpectedKofaxExpressVersion());
                     key.SetValue("Version", "3.1.1234");
+                    Assert.False(Utilities.IsExpectedKofaxExpressVersion());
+                    // welbeRex.exe's product version is 1.0.0, which is not supported.
+                    File.Copy(typeof(Utilities).Assembly.Location, express, true);
+                    key.SetValue("Version", "1.0.1234");
                     Assert.False(Utilities.IsExpectedKofaxExpressVersion());
                 }
             }
