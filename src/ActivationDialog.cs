@@ -64,20 +64,20 @@ namespace welbeRex
                 Cursor.Current = oldCursor;
                 m_Settings.Load(txtActivationCode.Text);
                 m_Settings.Save();
-                WonderMessageBox.Show("The program has been successfully activated.", Text);
+                MessageBox.Show("The program has been successfully activated.", Text);
                 DialogResult = DialogResult.OK;
             }
             catch (Exception ex)
             {
                 txtActivationCode.Focus();
-                WonderMessageBox.Show(ex.Message, Text);
+                MessageBox.Show(ex.Message, Text);
             }
         }
         
         private void timerMessage_Tick(object sender, EventArgs e)
         {
             timerMessage.Stop();
-            WonderMessageBox.Show(m_Message, Text);
+            MessageBox.Show(m_Message, Text);
         }
 
         protected override void Dispose(bool disposing)
